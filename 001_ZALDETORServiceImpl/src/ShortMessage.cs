@@ -16,7 +16,7 @@ namespace ZALDETOR.ServiceImpl
     {
         public ShortMessage()
         {
-
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
         /// <summary>
         /// 发送短信，返回是否成功

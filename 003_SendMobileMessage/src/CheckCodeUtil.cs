@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 
-using Fzerpns.CommonService;
+using Belnevan.CommonService;
 
 namespace SendMobileMessage
 {

@@ -3,7 +3,7 @@ using System.Text;
 using System;
 
 using ZALDETOR.ServiceImpl;
-using Fzerpns.CommonService;
+using Belnevan.CommonService;
 using Newtonsoft.Json;
 
 namespace SendMobileMessage
