@@ -44,7 +44,6 @@ namespace SmsGateway
 
         public static WebApplication Start()
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             var accounts = JsonSerializer.Deserialize<Accounts>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SmsGatewayAccounts.json")));
             var builder = WebApplication.CreateBuilder();
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
@@ -92,7 +91,7 @@ namespace SmsGateway
                     : "03";
                 if (code == "03")
                 {
-                    Accept(new Delivery(DesMobile, HttpUtility.UrlDecode(Content, Encoding.GetEncoding("GBK"))));
+                    Accept(new Delivery(DesMobile, HttpUtility.UrlDecode(Content, CodePagesEncodingProvider.Instance.GetEncoding("GBK"))));
                     code += "," + Interlocked.Increment(ref messageId);
                 }
                 return Results.Text(code);
