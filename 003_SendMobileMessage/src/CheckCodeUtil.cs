@@ -102,7 +102,7 @@ namespace SendMobileMessage
         private static void FireClearTimer()
         {
             // Only the caller that flips the flag from 0 to 1 starts the timer; later calls do
-            // nothing until StopClearTimer resets it.
+            // nothing until StopClearTimer or the sweep callback resets it.
             if (Interlocked.CompareExchange(ref fClearTimerStart, 1, 0) == 0)
             {
                 //开始清理程序
@@ -146,10 +146,15 @@ namespace SendMobileMessage
         private static void ClearCheckCodeCallback(object state)
         {
             // The sweep is rescheduled for another 5 seconds only when no AddOrUpdate is in
-            // progress.
+            // progress; otherwise the start flag is cleared so that the next FireClearTimer re-arms
+            // it.
             if (fUpdating == 0)//防止在清理过程中缓存被更新
             {
                 StartClearTimer();
+            }
+            else
+            {
+                fClearTimerStart = 0;
             }
             int current = Environment.TickCount;
             // Keys are copied to an array first so entries are removed outside the enumeration.
