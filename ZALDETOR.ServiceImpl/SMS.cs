@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using System.Text;
 using System.Security.Cryptography;
 using ZALDETOR.Core;
 namespace ZALDETOR.ServiceImpl

@@ -5,7 +5,6 @@ using System.Text;
 using ZALDETOR.Core;
 using ZALDETOR.IService;
 using Belnevan.CommonService;
-using System.Text;
 using System.Security.Cryptography;
 namespace ZALDETOR.ServiceImpl
 {
