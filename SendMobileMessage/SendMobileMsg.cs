@@ -94,8 +94,7 @@ namespace SendMobileMessage
 
         public static T FromJson<T>(string str)
         {
-            T result = JsonConvert.DeserializeObject<T>(str);
-            return result;
+            return JsonConvert.DeserializeObject<T>(str);
         }
 
         private static char[] Pattern = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L', 'M', 'N', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 'V', 'W', 'X', 'Y', 'Z' };

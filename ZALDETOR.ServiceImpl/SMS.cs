@@ -112,9 +112,7 @@ namespace ZALDETOR.ServiceImpl
             }
             signEncryBuilder.Append(app_secret);
 
-            string sms_encrysign = MD5_4Java(signEncryBuilder.ToString()).ToUpper();
-
-            return sms_encrysign;
+            return MD5_4Java(signEncryBuilder.ToString()).ToUpper();
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace ZALDETOR.ServiceImpl
         /// <returns></returns>
         public bool VerifyCode2(string phone, string smstext, string customerId)
         {
-            DE_OperationResult result = VerifyCode(phone, smstext, customerId);
-            return result.IsSuccess;
+            return VerifyCode(phone, smstext, customerId).IsSuccess;
         }
         /// <summary>
         /// 发送短信
