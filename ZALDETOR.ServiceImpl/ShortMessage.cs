@@ -144,10 +144,10 @@ namespace ZALDETOR.ServiceImpl
             smsEntity.sms_sub_account_id = sub_accountid;
             smsEntity.sms_phone = phone;
             smsEntity.sms_text = smstext;
-            string stextenry = EncodingHelper.UrlEncode(smstext);
+            string urlencodesmstext = EncodingHelper.UrlEncode(smstext);
             // The sent text is URL-encoded and then Base64-encoded as UTF-8, while the signature
             // is built from the raw sms_text; both must stay set from the same message.
-            smsEntity.sms_encrytext = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(stextenry));
+            smsEntity.sms_encrytext = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(urlencodesmstext));
 
             string smsApiUrl = string.Format("{0}{1}", smsURL, smsEntity.ToRequestString());
 
